@@ -313,11 +313,10 @@ namespace CANDeviceSelector.CanBusSocket
                     break;
                 case UseDevice.PEAK:
                     
-                    // Peak returns false even after a successful call.
                     if (PeakControl.setFilterIDList(IDList))
                     {
                         DelayMs(500);
-                        return false;
+                        return true;
                     }
                     break;
                 case UseDevice.CUB:

@@ -293,7 +293,7 @@ namespace CANDeviceSelector.CanBusSocket
                 if (_serialPort != null && _serialPort.IsOpen)
                 {
                     serThread.Abort();
-                    if (serThread.ThreadState == ThreadState.Aborted)
+                    if ((serThread.ThreadState & (ThreadState.Aborted | ThreadState.Stopped)) != 0)
                     {
                         _serialPort.Close();
                     }
@@ -308,7 +308,7 @@ namespace CANDeviceSelector.CanBusSocket
 
                     // Pumps the UI message loop while the receive thread unwinds from Abort, so
                     // the port is closed only after the thread has stopped reading.
-                    while (serThread.ThreadState != ThreadState.Aborted)
+                    while ((serThread.ThreadState & (ThreadState.Aborted | ThreadState.Stopped)) == 0)
                         Application.DoEvents();
 
                     _serialPort.Close();
@@ -1278,7 +1278,7 @@ namespace CANDeviceSelector.CanBusSocket
 
         private void cbFrameType_SelectedIndexChanged(object sender, EventArgs e)
         {
-            _frameType = (FrameType)cbCanBaudRate.SelectedIndex;
+            _frameType = (FrameType)cbFrameType.SelectedIndex;
         }
         
         private void cbComPort_Click(object sender, EventArgs e)
