@@ -13,27 +13,6 @@ namespace Tests
     /// </summary>
     public class AdapterTests
     {
-        public static readonly string[] Radars = { "1=V1.2.3", "3=V2.0.1" };
-
-        public static UserControlCanDeviceSelector Selector()
-        {
-            GlobalVar.MainDirPath = Path.Combine(Path.GetTempPath(), "can-tests");
-            GlobalVar.CanBusChannel = "";
-            GlobalVar.RequestProgID = 0x70;
-            GlobalVar.ResponseProgID = 0x71;
-            return new UserControlCanDeviceSelector(() => true, () => true, Fm_CanBus.process);
-        }
-
-        /// <summary>
-        /// Lists the stand-in's port in the adapter's box and opens it as the group row does.
-        /// </summary>
-        public static bool Open(ComboBox cbComPort, string port, CAN.UseDevice kind)
-        {
-            cbComPort.Items.Add(port);
-            CAN.AllDeviceComPortList[port] = kind;
-            return CAN.open(port);
-        }
-
         private static void CheckBus()
         {
             Assert.True(CAN.sendRequest(0xFF, new byte[8] { 0x06, 0, 0, 0, 0, 0, 0, 0 }));
@@ -60,14 +39,16 @@ namespace Tests
         [Fact]
         public void CubFD_OpensSendsReceivesFiltersAndCloses()
         {
-            using (var standIn = new StandIn("cub", Radars))
+            using (var standIn = new StandIn("cub", Rig.Radars))
             {
-                Selector();
-                Assert.True(Open(CAN.CubControl.cbComPort, standIn.Port, CAN.UseDevice.CUB));
+                var selector = Rig.Selector();
+                CAN.CubControl.cbComPort.Items.Add(standIn.Port);
+                CAN.AllDeviceComPortList[standIn.Port] = CAN.UseDevice.CUB;
+                Assert.True(selector.connect(standIn.Port));
                 Assert.Equal(CAN.UseDevice.CUB, CAN.DeviceControl);
                 Assert.Equal("Close", CAN.CubControl.btnConnectCub.Text);
                 CheckBus();
-                CAN.close();
+                selector.disconnect(standIn.Port);
                 Assert.Equal("Open", CAN.CubControl.btnConnectCub.Text);
                 Assert.Equal(CAN.UseDevice.STUDY_BY, CAN.DeviceControl);
             }
@@ -76,10 +57,10 @@ namespace Tests
         [Fact]
         public void Dongle_OpensSendsAfterFrameTypeChangeFiltersClosesAndReopens()
         {
-            using (var standIn = new StandIn("dongle", Radars))
+            using (var standIn = new StandIn("dongle", Rig.Radars))
             {
-                Selector();
-                Assert.True(Open(CAN.DongleControl.cbComPort, standIn.Port, CAN.UseDevice.DONGLE));
+                Rig.Selector();
+                Assert.True(Rig.Open(CAN.DongleControl.cbComPort, standIn.Port, CAN.UseDevice.DONGLE));
                 Assert.Equal(CAN.UseDevice.DONGLE, CAN.DeviceControl);
                 var cbFrameType = (ComboBox)CAN.DongleControl.Controls.Find("cbFrameType", true)[0];
                 cbFrameType.SelectedIndex = 1;
@@ -95,9 +76,9 @@ namespace Tests
         [Fact]
         public void Peak_OpensSendsReceivesFiltersAndCloses()
         {
-            using (var standIn = new StandIn("peak", Radars))
+            using (var standIn = new StandIn("peak", Rig.Radars))
             {
-                Selector();
+                Rig.Selector();
                 Assert.Equal("PCAN_USBBUS1", CAN.PeakControl.cbComPort.Items[0]);
                 CAN.InitComport();
                 Assert.True(CAN.open("PCAN_USBBUS1"));
@@ -107,6 +88,18 @@ namespace Tests
                 CAN.close();
                 Assert.Equal("Connect", CAN.PeakControl.btnConnectPeak.Text);
             }
+        }
+
+        [Fact]
+        public void Peak_ConnectWithNoChannelListed_ShowsMessageAndFails()
+        {
+            Rig.Selector();
+            Assert.Empty(CAN.PeakControl.cbComPort.Items);
+            bool connected = true;
+            Assert.Equal("序列埠錯誤", StandIn.CloseDialog(() => connected = CAN.PeakControl.connect()));
+            Assert.False(connected);
+            Assert.Equal("Connect", CAN.PeakControl.btnConnectPeak.Text);
+            Assert.Equal(CAN.UseDevice.STUDY_BY, CAN.DeviceControl);
         }
     }
 }

@@ -1,3 +1,5 @@
+using CANDeviceSelector;
+using CANDeviceSelector.CanBusSocket;
 using System;
 using System.Diagnostics;
 using System.IO;
@@ -90,6 +92,41 @@ namespace Tests
             try { process.Kill(); } catch (InvalidOperationException) { }
             process.WaitForExit(5000);
             try { Directory.Delete(dir, true); } catch (IOException) { }
+        }
+    }
+
+    /// <summary>
+    /// The shared state the tests start from, and the device selector as the programs join it.
+    /// </summary>
+    public static class Rig
+    {
+        public static readonly string[] Radars = { "1=V1.2.3", "3=V2.0.1" };
+
+        public static readonly string Root = Path.GetFullPath(Path.Combine(System.AppDomain.CurrentDomain.BaseDirectory, "..", "..", "..", ".."));
+
+        public static void ResetGlobals()
+        {
+            GlobalVar.MainDirPath = Path.Combine(Path.GetTempPath(), "can-tests");
+            GlobalVar.CanBusChannel = "";
+            GlobalVar.RequestProgID = 0x70;
+            GlobalVar.ResponseProgID = 0x71;
+            GlobalVar.BroadcastReceive.Clear();
+        }
+
+        public static UserControlCanDeviceSelector Selector()
+        {
+            ResetGlobals();
+            return new UserControlCanDeviceSelector(() => true, () => true, Fm_CanBus.process);
+        }
+
+        /// <summary>
+        /// Lists the stand-in's port in the adapter's box and opens it as the group row does.
+        /// </summary>
+        public static bool Open(ComboBox cbComPort, string port, CAN.UseDevice kind)
+        {
+            cbComPort.Items.Add(port);
+            CAN.AllDeviceComPortList[port] = kind;
+            return CAN.open(port);
         }
     }
 }

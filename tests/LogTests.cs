@@ -1,0 +1,82 @@
+using CANDeviceSelector.CanBusSocket;
+using System;
+using System.IO;
+using System.IO.Compression;
+using System.Linq;
+using Xunit;
+
+namespace Tests
+{
+    /// <summary>
+    /// Log: 16-byte records (6 timestamp bytes YYMMDDhhmmssfff, 2 ID bytes, 8 data bytes) in
+    /// LOG/&lt;device&gt;/*.raw, packed into the .azr on close.
+    /// </summary>
+    public class LogTests
+    {
+        /// <summary>
+        /// Closes the log, which must leave one .azr holding the zipped .raw and no .raw beside
+        /// it, and returns the records the .raw held.
+        /// </summary>
+        private static byte[][] Records(Log log)
+        {
+            log.close();
+            Assert.Empty(Directory.GetFiles(log.filePath, "*.raw"));
+            Assert.Equal(new[] { log.AllZipRawFName }, Directory.GetFiles(log.filePath, "*.azr"));
+            using (var zip = new ZipArchive(File.OpenRead(log.AllZipRawFName), ZipArchiveMode.Read))
+            using (var entry = new MemoryStream())
+            {
+                Assert.Single(zip.Entries);
+                zip.Entries[0].Open().CopyTo(entry);
+                byte[] all = entry.ToArray();
+                return Enumerable.Range(0, all.Length / 16).Select(i => all.Skip(i * 16).Take(16).ToArray()).ToArray();
+            }
+        }
+
+        private static Log NewLog()
+        {
+            return new Log("Dongle", Path.Combine(Path.GetTempPath(), "log-" + Guid.NewGuid().ToString("N")));
+        }
+
+        [Fact]
+        public void Writers_MakeRecordsOfTimestampIdAndData_ThatCloseZipsIntoTheAzr()
+        {
+            var log = NewLog();
+            byte[] frame20 = new byte[20];
+            frame20[5] = 0x71; frame20[6] = 0x07;
+            for (int i = 0; i < 8; i++) frame20[10 + i] = (byte)(i + 1);
+            byte[] frame19 = new byte[19];
+            frame19[4] = 0x81; frame19[5] = 0x00;
+            for (int i = 0; i < 8; i++) frame19[9 + i] = (byte)(0x10 + i);
+
+            log.writeByte(frame20);
+            log.writeByte(frame19);
+            log.writeByte(new byte[10]);
+            log.writeByte(0x12771, new byte[] { 9, 8, 7, 6, 5, 4, 3, 2 });
+            log.writeByte(0x771, new byte[7]);
+            var records = Records(log);
+
+            Assert.Equal(3, records.Length);
+            Assert.Equal(new byte[] { 0x07, 0x71, 1, 2, 3, 4, 5, 6, 7, 8 }, records[0].Skip(6));
+            Assert.Equal(new byte[] { 0x00, 0x81, 0x10, 0x11, 0x12, 0x13, 0x14, 0x15, 0x16, 0x17 }, records[1].Skip(6));
+            Assert.Equal(new byte[] { 0x27, 0x71, 9, 8, 7, 6, 5, 4, 3, 2 }, records[2].Skip(6));
+            long time = records[0].Take(6).Aggregate(0L, (t, b) => (t << 8) | b);
+            Assert.Equal(long.Parse(DateTime.Now.ToString("yyMMdd")), time / 1000000000);
+        }
+
+        [Fact]
+        public void WriteASCIIStr_PadsAShortTextAndSplitsALongOneIntoNumberedFrames()
+        {
+            var log = NewLog();
+            log.writeASCIIStr("abc");
+            log.writeASCIIStr("abcdefghijklmnopqrst");
+            var records = Records(log);
+
+            Assert.Equal(4, records.Length);
+            Assert.All(records, r => Assert.Equal(new byte[] { 0xFF, 0xFF }, r.Skip(6).Take(2)));
+            Assert.Equal(new byte[] { 3, (byte)'a', (byte)'b', (byte)'c', 0, 0, 0, 0 }, records[0].Skip(8));
+            Assert.Equal(new byte[] { 0x10, 20 }.Concat(System.Text.Encoding.ASCII.GetBytes("abcdef")), records[1].Skip(8));
+            Assert.Equal(new byte[] { 0x21 }.Concat(System.Text.Encoding.ASCII.GetBytes("ghijklm")), records[2].Skip(8));
+            Assert.Equal(new byte[] { 0x22 }.Concat(System.Text.Encoding.ASCII.GetBytes("nopqrst")), records[3].Skip(8));
+        }
+    }
+}
