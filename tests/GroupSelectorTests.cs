@@ -1,5 +1,6 @@
 using CANDeviceSelector;
 using CANDeviceSelector.CanBusSocket;
+using System.Linq;
 using System.Windows.Forms;
 using Xunit;
 
@@ -44,6 +45,22 @@ namespace Tests
                 Assert.Equal("Open", CAN.CubControl.btnConnectCub.Text);
                 Assert.True(form.Controls.Find("pnlDongle", true)[0].Enabled);
             }
+        }
+
+        [Fact]
+        public void GroupRow_ListsEveryAdaptersPorts_AndTheTabsKeepTheirFirstPort()
+        {
+            Rig.ResetGlobals();
+            Rig.WithDevices("USB Serial Device (COM3) (/dev/ttyS0)\n", () =>
+            {
+                using (var form = new Fm_CanBus())
+                {
+                    var cbComPort = (ComboBox)Group(form).Controls.Find("cbComPort", true)[0];
+                    Assert.Equal(new object[] { "/dev/ttyS0", "Refresh" }, cbComPort.Items.Cast<object>());
+                    Assert.Equal(CAN.UseDevice.CUB, CAN.AllDeviceComPortList["/dev/ttyS0"]);
+                    Assert.Equal("/dev/ttyS0", CAN.CubControl.cbComPort.SelectedItem);
+                }
+            });
         }
 
         [Fact]

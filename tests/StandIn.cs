@@ -113,6 +113,25 @@ namespace Tests
             GlobalVar.BroadcastReceive.Clear();
         }
 
+        /// <summary>
+        /// Runs the action while the WMI stand-in lists these device captions.
+        /// </summary>
+        public static void WithDevices(string captions, Action action)
+        {
+            string devices = Path.GetTempFileName();
+            File.WriteAllText(devices, captions);
+            Environment.SetEnvironmentVariable("CAN_WMI_DEVICES", devices);
+            try
+            {
+                action();
+            }
+            finally
+            {
+                Environment.SetEnvironmentVariable("CAN_WMI_DEVICES", null);
+                File.Delete(devices);
+            }
+        }
+
         public static UserControlCanDeviceSelector Selector()
         {
             ResetGlobals();

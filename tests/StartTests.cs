@@ -63,20 +63,9 @@ namespace Tests
         [Fact]
         public void CubFD_ListsThePortAWmiCaptionNames_AndNothingWithAnEmptyList()
         {
-            string devices = Path.GetTempFileName();
-            Environment.SetEnvironmentVariable("CAN_WMI_DEVICES", devices);
-            try
-            {
-                File.WriteAllText(devices, "USB Serial Device (COM3) (/dev/ttyS0)\n");
-                Assert.Equal(new object[] { "/dev/ttyS0", "Refresh" }, new UserControlCanCubFD().cbComPort.Items.Cast<object>());
-                File.WriteAllText(devices, "");
-                Assert.Empty(new UserControlCanCubFD().cbComPort.Items);
-            }
-            finally
-            {
-                Environment.SetEnvironmentVariable("CAN_WMI_DEVICES", null);
-                File.Delete(devices);
-            }
+            Rig.WithDevices("USB Serial Device (COM3) (/dev/ttyS0)\n", () =>
+                Assert.Equal(new object[] { "/dev/ttyS0", "Refresh" }, new UserControlCanCubFD().cbComPort.Items.Cast<object>()));
+            Rig.WithDevices("", () => Assert.Empty(new UserControlCanCubFD().cbComPort.Items));
         }
     }
 }

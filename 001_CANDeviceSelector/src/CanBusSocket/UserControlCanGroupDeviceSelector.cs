@@ -20,6 +20,15 @@ namespace CANDeviceSelector.CanBusSocket
         {
             cbComPort.Items.Clear();
             CAN.InitComport();
+            // The rescan empties the adapter tabs' selections; each takes its first port again, as
+            // it does when it is created.
+            foreach (ComboBox _cbComPort in new ComboBox[] { CAN.DongleControl.cbComPort, CAN.PeakControl?.cbComPort, CAN.CubControl.cbComPort })
+            {
+                if (_cbComPort != null && _cbComPort.SelectedIndex == -1 && _cbComPort.Items.Count > 0)
+                {
+                    _cbComPort.SelectedIndex = 0;
+                }
+            }
             foreach (string port in CAN.AllDeviceComPortList.Keys)
             {
                 cbComPort.Items.Add(port);
