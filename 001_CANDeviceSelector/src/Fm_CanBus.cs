@@ -125,8 +125,8 @@ namespace CANDeviceSelector
             }
             else if (checkCanConsoleResponseID(ResponseID))
             {
-                // While a yaw-rate buffer for this ID exists and is non-empty, text goes there instead of the
-                // console buffer. Trailing NUL padding is stripped before appending.
+                // While a yaw-rate buffer for this ID exists and is non-empty, text goes there instead
+                // of the console buffer. Trailing NUL padding is stripped before appending.
                 if (CAN.YawRateCailbrationStrBuf.ContainsKey((UInt16)ResponseID) && CAN.YawRateCailbrationStrBuf[(UInt16)ResponseID] != "")
                 {
                     CAN.YawRateCailbrationStrBuf[(UInt16)ResponseID] = CAN.YawRateCailbrationStrBuf[(UInt16)ResponseID] + Encoding.ASCII.GetString(_Data, 0, 8).Trim('\0');
