@@ -32,13 +32,11 @@ namespace Peak.Can.Basic
     public enum TPCANMessageType : byte
     {
         PCAN_MESSAGE_STANDARD = 0x00,
-        PCAN_MESSAGE_EXTENDED = 0x02,
     }
 
     public enum TPCANMode : byte
     {
         PCAN_MODE_STANDARD = 0x00,
-        PCAN_MODE_EXTENDED = 0x02,
     }
 
     public enum TPCANParameter : byte
@@ -60,7 +58,6 @@ namespace Peak.Can.Basic
         public const TPCANHandle PCAN_USBBUS1 = 0x51;
         public const uint PCAN_CHANNEL_UNAVAILABLE = 0x00;
         public const uint PCAN_CHANNEL_AVAILABLE = 0x01;
-        public const uint PCAN_FILTER_CLOSE = 0x00;
         public const uint PCAN_FILTER_OPEN = 0x01;
 
         private class Channel
@@ -248,7 +245,7 @@ namespace Peak.Can.Basic
         }
 
         /// <summary>
-        /// PCAN_MESSAGE_FILTER: PCAN_FILTER_OPEN lets every ID through again, PCAN_FILTER_CLOSE
+        /// PCAN_MESSAGE_FILTER: PCAN_FILTER_OPEN lets every ID through again, any other value
         /// lets none through.
         /// </summary>
         public static TPCANStatus SetValue(TPCANHandle Channel, TPCANParameter Parameter, ref uint NumericBuffer, uint BufferLength)
