@@ -1,8 +1,11 @@
 using CANDeviceSelector.CanBusSocket;
 using System;
+using System.Collections.Generic;
+using System.Diagnostics;
 using System.IO;
 using System.IO.Compression;
 using System.Linq;
+using System.Threading;
 using Xunit;
 
 namespace Tests
@@ -22,14 +25,31 @@ namespace Tests
             log.close();
             Assert.Empty(Directory.GetFiles(log.filePath, "*.raw"));
             Assert.Equal(new[] { log.AllZipRawFName }, Directory.GetFiles(log.filePath, "*.azr"));
-            using (var zip = new ZipArchive(File.OpenRead(log.AllZipRawFName), ZipArchiveMode.Read))
-            using (var entry = new MemoryStream())
+            byte[] all = Assert.Single(Zips(log.AllZipRawFName));
+            return Enumerable.Range(0, all.Length / 16).Select(i => all.Skip(i * 16).Take(16).ToArray()).ToArray();
+        }
+
+        /// <summary>
+        /// Splits the .azr, a concatenation of one-entry zips, into the content of each entry,
+        /// first zip first.
+        /// </summary>
+        private static byte[][] Zips(string azr)
+        {
+            byte[] all = File.ReadAllBytes(azr);
+            var entries = new List<byte[]>();
+            for (int end = all.Length; end > 0; )
             {
-                Assert.Single(zip.Entries);
-                zip.Entries[0].Open().CopyTo(entry);
-                byte[] all = entry.ToArray();
-                return Enumerable.Range(0, all.Length / 16).Select(i => all.Skip(i * 16).Take(16).ToArray()).ToArray();
+                // Each zip ends in a 22-byte record giving its central directory's size and offset.
+                int start = end - 22 - BitConverter.ToInt32(all, end - 10) - BitConverter.ToInt32(all, end - 6);
+                using (var zip = new ZipArchive(new MemoryStream(all, start, end - start), ZipArchiveMode.Read))
+                using (var entry = new MemoryStream())
+                {
+                    Assert.Single(zip.Entries).Open().CopyTo(entry);
+                    entries.Insert(0, entry.ToArray());
+                }
+                end = start;
             }
+            return entries.ToArray();
         }
 
         private static Log NewLog()
@@ -61,6 +81,48 @@ namespace Tests
             Assert.Equal(new byte[] { 0x27, 0x71, 9, 8, 7, 6, 5, 4, 3, 2 }, records[2].Skip(6));
             long time = records[0].Take(6).Aggregate(0L, (t, b) => (t << 8) | b);
             Assert.Equal(long.Parse(DateTime.Now.ToString("yyMMdd")), time / 1000000000);
+        }
+
+        [Fact]
+        public void PastFiftyMegabytes_TheRawRollsOverOntoTheAzr_AndTheProgramSurvivesTheClose()
+        {
+            string root = Path.Combine(Path.GetTempPath(), "log-" + Guid.NewGuid().ToString("N"));
+            string dir = Path.Combine(root, "LOG", "Big");
+            Directory.CreateDirectory(root);
+            // The log runs in a program of its own, because an exception on the rollover timer's
+            // thread ends a program but not this test host. A new .raw named in the same second
+            // would replace the first, so the rollover waits a second.
+            string program = @"var log = new CANDeviceSelector.CanBusSocket.Log(""Big"", System.IO.Directory.GetCurrentDirectory());
+                var data = new byte[] { 1, 2, 3, 4, 5, 6, 7, 8 };
+                for (int i = 0; i < 52428800 / 16; i++) log.writeByte(0x123, data);
+                System.Threading.Thread.Sleep(1000);
+                for (int i = 0; i < 1000; i++) log.writeByte(0x123, data);
+                System.Console.WriteLine(""rolled over"");
+                System.Console.ReadLine();
+                log.close();
+                System.Threading.Thread.Sleep(500);";
+            var start = new ProcessStartInfo("csharp", "-r:" + typeof(Log).Assembly.Location + " -e \"" + program.Replace("\"", "\\\"") + "\"")
+            {
+                UseShellExecute = false, RedirectStandardInput = true, RedirectStandardOutput = true, WorkingDirectory = root
+            };
+            using (var run = Process.Start(start))
+            {
+                Assert.Equal("rolled over", run.StandardOutput.ReadLine());
+                for (int i = 0; i < 50 && Directory.GetFiles(dir, "*.raw").Length > 1; i++) Thread.Sleep(100);
+                Assert.Single(Directory.GetFiles(dir, "*.raw"));
+                string azr = Assert.Single(Directory.GetFiles(dir, "*.azr"));
+                Assert.Equal(52428816, Assert.Single(Zips(azr)).Length);
+
+                run.StandardInput.WriteLine();
+                Assert.True(run.WaitForExit(60000));
+                Assert.Equal(0, run.ExitCode);
+                Assert.Empty(Directory.GetFiles(dir, "*.raw"));
+                var zips = Zips(azr);
+                Assert.Equal(new[] { 52428816, 999 * 16 }, zips.Select(z => z.Length));
+                byte[] record = { 0x01, 0x23, 1, 2, 3, 4, 5, 6, 7, 8 };
+                Assert.All(zips, z => Assert.True(Enumerable.Range(0, z.Length).All(i => i % 16 < 6 || z[i] == record[i % 16 - 6])));
+            }
+            Directory.Delete(root, true);
         }
 
         [Fact]

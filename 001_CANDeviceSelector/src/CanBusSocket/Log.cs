@@ -342,7 +342,7 @@ namespace CANDeviceSelector.CanBusSocket
         public void close()
         {
             fs.Close();
-            _ZipFilePath = fname;
+            _ZipFilePath = "";
             zipAllRawFile(filePath, AllZipRawFName);
         }
         private bool zipAllRawFile(string _path, string _AZRFName)
