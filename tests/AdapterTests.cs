@@ -1,5 +1,7 @@
 using CANDeviceSelector;
 using CANDeviceSelector.CanBusSocket;
+using System;
+using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Windows.Forms;
@@ -48,6 +50,9 @@ namespace Tests
                 Assert.Equal(CAN.UseDevice.CUB, CAN.DeviceControl);
                 Assert.Equal("Close", CAN.CubControl.btnConnectCub.Text);
                 CheckBus();
+                // The last broadcast's two replies on 0x71 were never asked for: only the newer
+                // is kept.
+                Assert.Single(CAN.CubControl._canCubFD._client.ReceiveDataBuf[0x71]);
                 selector.disconnect(standIn.Port);
                 Assert.Equal("Open", CAN.CubControl.btnConnectCub.Text);
                 Assert.Equal(CAN.UseDevice.STUDY_BY, CAN.DeviceControl);
@@ -66,6 +71,7 @@ namespace Tests
                 cbFrameType.SelectedIndex = 1;
                 cbFrameType.SelectedIndex = 0;
                 CheckBus();
+                Assert.Single(CAN.DongleControl._canUsbDongle._client.ReceiveDataBuf[0x71]);
                 CAN.close();
                 Assert.Equal(CAN.UseDevice.STUDY_BY, CAN.DeviceControl);
                 Assert.True(CAN.open(standIn.Port));
@@ -88,6 +94,58 @@ namespace Tests
                 CAN.close();
                 Assert.Equal("Connect", CAN.PeakControl.btnConnectPeak.Text);
             }
+        }
+
+        /// <summary>
+        /// The facade's wait and each adapter's, started at 23:59:59.9, end on time. They run in a
+        /// program of their own under faketime, which starts its clock at 23:59:50.
+        /// </summary>
+        [Fact]
+        public void Waits_StartedJustBeforeMidnight_EndOnTime()
+        {
+            string dir = Path.Combine(Path.GetTempPath(), "midnight-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(dir);
+            foreach (string file in new[] { "CANDeviceSelector.exe", "PCANBasic.dll", "System.Management.dll" })
+                File.Copy(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, file), Path.Combine(dir, file));
+            File.WriteAllText(Path.Combine(dir, "Midnight.cs"), @"using CANDeviceSelector.CanBusSocket;
+                using System;
+                using System.Diagnostics;
+                using System.Linq;
+                using System.Threading;
+                class Midnight
+                {
+                    static void Main()
+                    {
+                        var dongle = new UserControlCanDongle();
+                        var peak = new UserControlCanPeakFD();
+                        var cub = new UserControlCanCubFD.SerialClient();
+                        Action[] waits = { () => CAN.ResponseCmdFromCANConsole(0x771), () => cub.disableFilterID(), () => dongle.ReceiveData(0x71), () => peak.ReceiveData(0x71) };
+                        long[] elapsed = new long[waits.Length];
+                        while (DateTime.Now.TimeOfDay > TimeSpan.FromHours(12) && DateTime.Now.TimeOfDay < new TimeSpan(0, 23, 59, 59, 900)) { }
+                        var clock = Stopwatch.StartNew();
+                        var threads = Enumerable.Range(0, waits.Length).Select(i => new Thread(() => { waits[i](); elapsed[i] = clock.ElapsedMilliseconds; })).ToArray();
+                        foreach (var t in threads) t.Start();
+                        foreach (var t in threads) t.Join();
+                        Console.WriteLine(string.Join("" "", elapsed));
+                    }
+                }");
+            using (var mcs = Process.Start(new ProcessStartInfo("mcs", "-out:Midnight.exe -r:CANDeviceSelector.exe -r:System.Windows.Forms Midnight.cs") { UseShellExecute = false, WorkingDirectory = dir }))
+            {
+                mcs.WaitForExit();
+                Assert.Equal(0, mcs.ExitCode);
+            }
+            var start = new ProcessStartInfo("faketime", "\"2026-12-14 23:59:50\" mono Midnight.exe") { UseShellExecute = false, RedirectStandardOutput = true, WorkingDirectory = dir };
+            start.EnvironmentVariables["FAKETIME_DONT_FAKE_MONOTONIC"] = "1";
+            using (var run = Process.Start(start))
+            {
+                bool ended = run.WaitForExit(30000);
+                if (!ended) run.Kill();
+                Assert.True(ended);
+                long[] elapsed = run.StandardOutput.ReadToEnd().Trim().Split(' ').Select(long.Parse).ToArray();
+                Assert.Equal(4, elapsed.Length);
+                Assert.All(elapsed.Zip(new long[] { 200, 200, 5000, 5000 }, (e, wait) => e - wait), late => Assert.InRange(late, 0, 2000));
+            }
+            Directory.Delete(dir, true);
         }
 
         [Fact]

@@ -17,6 +17,32 @@ namespace Tests
     /// </summary>
     public class CodecTests
     {
+        /// <summary>
+        /// Runs the action on a socat pair of pseudo-terminals: the adapter side's path, and the
+        /// device side open for reading and writing.
+        /// </summary>
+        private static void PtyPair(Action<string, FileStream> action)
+        {
+            string dir = Path.Combine(Path.GetTempPath(), "pair-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(dir);
+            var socat = Process.Start(new ProcessStartInfo("socat", "pty,raw,echo=0,link=" + dir + "/a pty,raw,echo=0,link=" + dir + "/b") { UseShellExecute = false });
+            try
+            {
+                for (int i = 0; i < 50 && !File.Exists(dir + "/b"); i++) Thread.Sleep(100);
+                CAN.LogCAN = new Log("Dongle", dir);
+                using (var device = new FileStream(dir + "/b", FileMode.Open, FileAccess.ReadWrite))
+                {
+                    action(dir + "/a", device);
+                }
+                CAN.LogCAN.close();
+            }
+            finally
+            {
+                socat.Kill();
+                socat.WaitForExit();
+            }
+        }
+
         [Fact]
         public void DonglePackage_ChecksumIdAndData_AndABadChecksumIsWrongFormat()
         {
@@ -37,33 +63,42 @@ namespace Tests
         [Fact]
         public void DongleFilterCommands_CarryTheIdsLowByteFirstWithAChecksum()
         {
-            string dir = Path.Combine(Path.GetTempPath(), "pair-" + Guid.NewGuid().ToString("N"));
-            Directory.CreateDirectory(dir);
-            var socat = Process.Start(new ProcessStartInfo("socat", "pty,raw,echo=0,link=" + dir + "/a pty,raw,echo=0,link=" + dir + "/b") { UseShellExecute = false });
-            try
+            PtyPair((port, device) =>
             {
-                for (int i = 0; i < 50 && !File.Exists(dir + "/b"); i++) Thread.Sleep(100);
-                CAN.LogCAN = new Log("Dongle", dir);
                 var client = new UserControlCanDongle.SerialClient();
-                Assert.True(client.OpenSerialPort(dir + "/a", 1228800));
-                using (var device = new FileStream(dir + "/b", FileMode.Open, FileAccess.ReadWrite))
-                {
-                    Assert.True(client.SettingCustomRxId(new uint[] { 0x12345678, 0x771 }));
-                    Assert.False(client.SettingCustomRxId(new uint[11]));
-                    Assert.True(client.SettingCustomRxId(null));
-                    byte[] sent = new byte[18];
-                    for (int got = 0; got < sent.Length;) got += device.Read(sent, got, sent.Length - got);
-                    Assert.Equal(new byte[] { 0xAA, 0x55, 0x10, 0x02, 0x78, 0x56, 0x34, 0x12, 0x71, 0x07, 0x00, 0x00, 0x9E,
-                                              0xAA, 0x55, 0x10, 0x00, 0x10 }, sent);
-                }
+                Assert.True(client.OpenSerialPort(port, 1228800));
+                Assert.True(client.SettingCustomRxId(new uint[] { 0x12345678, 0x771 }));
+                Assert.False(client.SettingCustomRxId(new uint[11]));
+                Assert.True(client.SettingCustomRxId(null));
+                byte[] sent = new byte[18];
+                for (int got = 0; got < sent.Length;) got += device.Read(sent, got, sent.Length - got);
+                Assert.Equal(new byte[] { 0xAA, 0x55, 0x10, 0x02, 0x78, 0x56, 0x34, 0x12, 0x71, 0x07, 0x00, 0x00, 0x9E,
+                                          0xAA, 0x55, 0x10, 0x00, 0x10 }, sent);
                 client.CloseSerialPort();
-                CAN.LogCAN.close();
-            }
-            finally
+            });
+        }
+
+        [Fact]
+        public void CubReceive_AfterResyncingOnTheHeader_WaitsForTheWholeFrame()
+        {
+            var frames = new System.Collections.Generic.List<byte[]>();
+            CAN.process = (id, data) => { frames.Add(data); return false; };
+            PtyPair((port, device) =>
             {
-                socat.Kill();
-                socat.WaitForExit();
-            }
+                var client = new UserControlCanCubFD.SerialClient();
+                Assert.True(client.OpenSerialPort(port, 1228800));
+                byte[] frame = { 0xAA, 0x55, 0x02, 0x01, 0x71, 0x07, 0, 0, 8, 1, 2, 3, 4, 5, 6, 7, 8, 0, 0 };
+                // Four stray bytes and the frame's first 15 make the 19 the loop waits for; the
+                // last 4 follow later.
+                device.Write(new byte[4].Concat(frame.Take(15)).ToArray(), 0, 19);
+                device.Flush();
+                Thread.Sleep(300);
+                device.Write(frame, 15, 4);
+                device.Flush();
+                for (int i = 0; i < 20 && frames.Count == 0; i++) Thread.Sleep(100);
+                client.CloseSerialPort();
+            });
+            Assert.Equal(new byte[] { 1, 2, 3, 4, 5, 6, 7, 8 }, Assert.Single(frames));
         }
 
         [Fact]
@@ -113,8 +148,13 @@ namespace Tests
             Assert.Equal(3, disconnects);
 
             Func<uint, byte[], bool> other = (id, data) => true;
-            selector.setProcess(null, other);
+            int laterDisconnects = 0;
+            selector.setProcess(() => ++laterDisconnects > 0, other);
             Assert.Same(other, CAN.process);
+            CAN.CubControl.btnConnectCub.Text = "Close";
+            CAN.CubControl.btnConnectCub.Text = "Open";
+            Assert.Equal(1, laterDisconnects);
+            Assert.Equal(3, disconnects);
         }
     }
 }

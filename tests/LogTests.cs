@@ -126,6 +126,34 @@ namespace Tests
         }
 
         [Fact]
+        public void Close_OnTheFirstOfAMonth_LeavesTheRawFileOfThe15th()
+        {
+            string root = Path.Combine(Path.GetTempPath(), "log-" + Guid.NewGuid().ToString("N"));
+            string dir = Path.Combine(root, "LOG", "Dongle");
+            Directory.CreateDirectory(dir);
+            string other = Path.Combine(dir, "2026.12.15.8.0.0.raw");
+            File.WriteAllBytes(other, new byte[16]);
+            // The log runs in a program of its own under faketime, on 1 December.
+            string program = @"var log = new CANDeviceSelector.CanBusSocket.Log(""Dongle"", System.IO.Directory.GetCurrentDirectory());
+                log.writeByte(0x123, new byte[] { 1, 2, 3, 4, 5, 6, 7, 8 });
+                log.close();";
+            var start = new ProcessStartInfo("faketime", "\"2026-12-01 10:05:00\" csharp -r:" + typeof(Log).Assembly.Location + " -e \"" + program.Replace("\"", "\\\"") + "\"")
+            {
+                UseShellExecute = false, WorkingDirectory = root
+            };
+            using (var run = Process.Start(start))
+            {
+                Assert.True(run.WaitForExit(60000));
+                Assert.Equal(0, run.ExitCode);
+            }
+            Assert.Equal(new byte[16], File.ReadAllBytes(other));
+            string azr = Assert.Single(Directory.GetFiles(dir, "*.azr"));
+            Assert.Equal("2026.12.1.10.5.azr", Path.GetFileName(azr));
+            Assert.Equal(new byte[] { 0x01, 0x23, 1, 2, 3, 4, 5, 6, 7, 8 }, Assert.Single(Zips(azr)).Skip(6));
+            Directory.Delete(root, true);
+        }
+
+        [Fact]
         public void WriteASCIIStr_PadsAShortTextAndSplitsALongOneIntoNumberedFrames()
         {
             var log = NewLog();

@@ -181,9 +181,10 @@ namespace CANDeviceSelector
             MemoryStream mStream = new MemoryStream(file);
             using (var archive = new ZipArchive(mStream, ZipArchiveMode.Read))
             {
-                Stream stream2 = archive.GetEntry(archive.Entries[0].Name).Open();
+                Stream stream2 = archive.GetEntry(archive.Entries[0].FullName).Open();
                 if (stream2 != null)
                 {
+                    using (stream2)
                     using (MemoryStream ms = new MemoryStream())
                     {
                         stream2.CopyTo(ms);

@@ -362,17 +362,18 @@ namespace CANDeviceSelector.CanBusSocket
             return false;
         }
         /// <summary>
-        /// Milliseconds since midnight. The value drops back at midnight, so a delay spanning
-        /// midnight would not end until the new day's count passes the stored start plus the delay.
+        /// Milliseconds since midnight, from one reading of the clock so the fields agree. The
+        /// value drops back at midnight, so runtimeMs takes the elapsed time modulo one day.
         /// </summary>
         private static int getMs()
         {
+            DateTime now = DateTime.Now;
             int sec = 0;
-            sec = DateTime.Now.Hour * 3600;
-            sec += DateTime.Now.Minute * 60;
-            sec += DateTime.Now.Second;
+            sec = now.Hour * 3600;
+            sec += now.Minute * 60;
+            sec += now.Second;
             sec *= 1000;
-            sec += DateTime.Now.Millisecond;
+            sec += now.Millisecond;
             return sec;
         }
         private static void removeStartSec(string _startIdx)
@@ -392,7 +393,7 @@ namespace CANDeviceSelector.CanBusSocket
                 startSecBuf.Add(_startIdx, curSec);
                 return (true);
             }
-            else if (curSec - startSecBuf[_startIdx] > _ms)
+            else if ((curSec - startSecBuf[_startIdx] + 86400000) % 86400000 > _ms)
             {
                 startSecBuf.Remove(_startIdx);
                 return false;

@@ -173,10 +173,8 @@ namespace CANDeviceSelector.CanBusSocket
             {
                 fs.Close();
                 _ZipFilePath = fname;
-                // The timer is never stored or disposed. It fires every 100 ms, but _ZipFilePath
-                // is cleared on the first tick, so later ticks do nothing until another rollover
-                // sets it.
-                new System.Threading.Timer(new TimerCallback(trZipFile_Tick), new AutoResetEvent(false), 100, 100);
+                // The timer is never stored. It fires once, 100 ms later, and zips the closed file.
+                new System.Threading.Timer(new TimerCallback(trZipFile_Tick), new AutoResetEvent(false), 100, Timeout.Infinite);
                 initFilePath();
             }
         }
@@ -224,7 +222,7 @@ namespace CANDeviceSelector.CanBusSocket
                 {
                     fs.Close();
                     _ZipFilePath = fname;
-                    new System.Threading.Timer(new TimerCallback(trZipFile_Tick), new AutoResetEvent(false), 100, 100);
+                    new System.Threading.Timer(new TimerCallback(trZipFile_Tick), new AutoResetEvent(false), 100, Timeout.Infinite);
                     initFilePath();
                 }
             }
@@ -326,7 +324,7 @@ namespace CANDeviceSelector.CanBusSocket
                 {
                     fs.Close();
                     _ZipFilePath = fname;
-                    new System.Threading.Timer(new TimerCallback(trZipFile_Tick), new AutoResetEvent(false), 100, 100);
+                    new System.Threading.Timer(new TimerCallback(trZipFile_Tick), new AutoResetEvent(false), 100, Timeout.Infinite);
                     initFilePath();
                 }
             }
@@ -336,8 +334,8 @@ namespace CANDeviceSelector.CanBusSocket
             fs.Flush();
         }
         /// <summary>
-        /// Closes the current file and folds every .raw file from the archive's date and hour into
-        /// the archive.
+        /// Closes the current file and folds every .raw file from the archive's date into the
+        /// archive.
         /// </summary>
         public void close()
         {
@@ -351,11 +349,12 @@ namespace CANDeviceSelector.CanBusSocket
             {
                 string[] AllDirectoryFiles = Directory.GetFiles(_path);
                 // Removing three dotted parts from the .azr path leaves the path prefix ending at
-                // the hour. A .raw file from another day or hour is therefore skipped, even when
-                // it is from the same session.
+                // the day, and the dot kept after it stops day 1 from matching days 10 to 19. A
+                // .raw file from another day is therefore skipped, even when it is from the same
+                // session.
                 string dateTime = _AZRFName.Substring(0, _AZRFName.LastIndexOf("."));
                 dateTime = dateTime.Substring(0, dateTime.LastIndexOf("."));
-                dateTime = dateTime.Substring(0, dateTime.LastIndexOf("."));
+                dateTime = dateTime.Substring(0, dateTime.LastIndexOf(".") + 1);
                 foreach (string fileNameTemp in AllDirectoryFiles)
                 {
                     if (fileNameTemp.IndexOf(".raw") != -1 && fileNameTemp.IndexOf(dateTime) != -1)

@@ -91,13 +91,15 @@ namespace CANDeviceSelector.CanBusSocket
 
         /// <summary>
         /// Milliseconds since local midnight. For example, 10:00:00.500 gives (36000) * 1000 + 500
-        /// = 36000500.
+        /// = 36000500. The clock is read once so the fields agree, and runtimeMs takes the elapsed
+        /// time modulo one day, so a wait may span midnight.
         /// </summary>
         private static int getMs()
         {
+            DateTime now = DateTime.Now;
             return
-                (DateTime.Now.Hour * 3600 + DateTime.Now.Minute * 60 +
-                 DateTime.Now.Second) * 1000 + DateTime.Now.Millisecond;
+                (now.Hour * 3600 + now.Minute * 60 +
+                 now.Second) * 1000 + now.Millisecond;
         }
 
         void removeStartSec(string _startIdx) {
@@ -117,7 +119,7 @@ namespace CANDeviceSelector.CanBusSocket
                 startSecBuf.Add(_startIdx, interval);
                 return true;
             }
-            if ((interval - startSecBuf[_startIdx] > _ms)) {
+            if (((interval - startSecBuf[_startIdx] + 86400000) % 86400000 > _ms)) {
                 startSecBuf.Remove(_startIdx);
                 return false;
             }
@@ -153,10 +155,9 @@ namespace CANDeviceSelector.CanBusSocket
         /// <returns></returns>
         public byte[] ReceiveData(UInt16 _ResponseId)
         {
-            // Polls for up to 5000 ms. Only the newest frame for the ID is returned. The whole
-            // entry for that ID is then removed, so older frames buffered with it are dropped. On
-            // timeout the result is an empty array, not null.
-            while (runtimeMs(5000, "ReceiveData1")) {
+            // Polls for up to 5000 ms. Only the newest frame for the ID is kept and returned. The
+            // entry for that ID is then removed. On timeout the result is an empty array, not null.
+            while (runtimeMs(5000, "ReceiveData1")) lock (_canCubFD._client.ReceiveDataBuf) {
                 if (_canCubFD._client.bSerialReceiving && _canCubFD._client.ReceiveDataBuf.ContainsKey(_ResponseId)) {
                     int _lastIdx = _canCubFD._client.ReceiveDataBuf[_ResponseId].Count - 1;
                     if (_canCubFD._client.ReceiveDataBuf[_ResponseId].ContainsKey(_lastIdx)) {
@@ -183,7 +184,7 @@ namespace CANDeviceSelector.CanBusSocket
             // Like the overload above, but the frame is accepted only if _CanCmd matches the
             // response starting at offset. A frame that does not match is still removed from the
             // buffer, and polling goes on until the 5000 ms timeout.
-            while (runtimeMs(5000, "ReceiveData2")) {
+            while (runtimeMs(5000, "ReceiveData2")) lock (_canCubFD._client.ReceiveDataBuf) {
                 if (_canCubFD._client.bSerialReceiving && _canCubFD._client.ReceiveDataBuf.ContainsKey(_ResponseId)) {
                     int _lastIdx = _canCubFD._client.ReceiveDataBuf[_ResponseId].Count - 1;
                     if (_canCubFD._client.ReceiveDataBuf[_ResponseId].ContainsKey(_lastIdx)) {
@@ -745,13 +746,13 @@ namespace CANDeviceSelector.CanBusSocket
                 if (_client != null) {
                     // Any frame that starts with the header gets its last two bytes overwritten by
                     // the checksum here, so callers can leave those bytes as zero. Frames without
-                    // the header are not sent, and the method returns false.
+                    // the header are not sent, and the method returns false, as it does when the
+                    // write fails.
                     if (txBuffer[0] == 0xAA && txBuffer[1] == 0x55) {
                         byte[] checksum = CanPackage.CalChecksum(txBuffer);
                         txBuffer[txBuffer.Length-2] = checksum[0];
                         txBuffer[txBuffer.Length - 1] = checksum[1];
-                        _client.Transmit(txBuffer);
-                        return true;
+                        return _client.Transmit(txBuffer);
                     }
                 }
                 return false;
@@ -929,8 +930,10 @@ namespace CANDeviceSelector.CanBusSocket
                                 }
                             }
                             // The header is already in res[0..1], so the other 17 bytes complete
-                            // one 19-byte frame, the only length CanPackage(byte[]) accepts.
-                            Receive(res, 2, 17);
+                            // one 19-byte frame, the only length CanPackage(byte[]) accepts. A read
+                            // may return fewer bytes than asked, so it goes on until all 17 are in.
+                            for (int got = 0; got < 17; )
+                                got += Receive(res, 2 + got, 17 - got);
                             CAN.LogCAN.writeByte(res);
                             OnSerialReceiving(res);
                             sSize = _serialPort.BytesToRead;
@@ -953,16 +956,19 @@ namespace CANDeviceSelector.CanBusSocket
             private void OnSerialReceiving(byte[] res)
             {
                 In = new CanPackage(res);
-                if (!ReceiveDataBuf.ContainsKey(In.CanId)) {
-                    ReceiveDataBuf.Add(In.CanId, new Dictionary<int, byte[]>());
+                // ReceiveData polls the buffer on another thread, so both lock it.
+                lock (ReceiveDataBuf) {
+                    if (!ReceiveDataBuf.ContainsKey(In.CanId)) {
+                        ReceiveDataBuf.Add(In.CanId, new Dictionary<int, byte[]>());
+                    }
+                    // Only the newest frame for an ID is kept, under key 0, which ReceiveData
+                    // takes as Count - 1.
+                    ReceiveDataBuf[In.CanId].Clear();
+                    ReceiveDataBuf[In.CanId].Add(ReceiveDataBuf[In.CanId].Count,In.Data);//儲存資料(0x00 - 0x03 都做一份儲存)
+                    // Set after the frame is stored. ReceiveData reads the buffer only while this flag
+                    // is true and clears it once it takes a response.
+                    bSerialReceiving = true;
                 }
-                // The inner key is the count before the add, so the keys for one ID run 0, 1, 2, …
-                // in arrival order. ReceiveData relies on this when it takes Count - 1 as the
-                // newest frame.
-                ReceiveDataBuf[In.CanId].Add(ReceiveDataBuf[In.CanId].Count,In.Data);//儲存資料(0x00 - 0x03 都做一份儲存)
-                // Set after the frame is stored. ReceiveData reads the buffer only while this flag
-                // is true and clears it once it takes a response.
-                bSerialReceiving = true;
                 CAN.process.Invoke(In.CanId, In.Data);
 
                 /*debug*/
@@ -1000,6 +1006,8 @@ namespace CANDeviceSelector.CanBusSocket
             public void ResetSerialPort()
             {
                 CloseSerialPort();
+                // The closed port's thread cannot be started again, so the reopen gets a new one.
+                serThread = new Thread(new ThreadStart(SerialReceiving)) { IsBackground = true };
                 OpenSerialPort(_port, _baudRate);
             }
             

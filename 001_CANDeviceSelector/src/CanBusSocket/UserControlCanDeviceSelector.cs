@@ -80,8 +80,7 @@ namespace CANDeviceSelector.CanBusSocket
         //-------------------------------------------------------
         public void setProcess(Func<bool> disconnect, Func<uint, byte[], bool> process)
         {
-            // The disconnect argument is accepted but never stored; only the message handler is
-            // replaced.
+            CAN.disconnect = disconnect;
             CAN.process = process;
         }
         //-------------------------------------------------------

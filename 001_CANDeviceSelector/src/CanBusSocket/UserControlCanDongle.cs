@@ -56,7 +56,7 @@ namespace CANDeviceSelector.CanBusSocket
             /// byte is overwritten with the checksum of bytes 2..18, so callers may leave it stale.
             /// The buffer must be at least 20 bytes, because CalChecksum always reads indices
             /// 2..18. Returns false without sending when there is no client or the header is
-            /// missing.
+            /// missing, and false when the write fails.
             /// </summary>
             public Boolean Transmit(byte[] txBuffer)
             {
@@ -70,9 +70,7 @@ namespace CANDeviceSelector.CanBusSocket
                         // Recomputed here because CanPackage.SetData and setFilterID change
                         // payload bytes without updating byte 19.
                         txBuffer[txBuffer.Length - 1] = CanPackage.CalChecksum(txBuffer);
-                        _client.Transmit(txBuffer);
-                      
-                        return true;
+                        return _client.Transmit(txBuffer);
                     }
                 }
                 return false; 
@@ -148,9 +146,8 @@ namespace CANDeviceSelector.CanBusSocket
             public CanPackage In;
             public bool bSerialReceiving = false;
             /// <summary>
-            /// Outer key is the CAN ID. The inner key is the arrival index (0, 1, 2, ...), so Count
-            /// - 1 always names the newest frame for that ID. This dictionary is written by the
-            /// receive thread and read by the UI thread without a lock.
+            /// Outer key is the CAN ID. Only the newest frame for that ID is kept, under key 0, so
+            /// Count - 1 names it. The receive thread and the UI thread both lock it.
             /// </summary>
             public Dictionary<uint, Dictionary<int, byte[]>> ReceiveDataBuf = new Dictionary<uint, Dictionary<int, byte[]>>();
             public ushort ReceivingID = 0;
@@ -199,8 +196,10 @@ namespace CANDeviceSelector.CanBusSocket
                                 }
                             }
                             // Header is in res[0..1]; this fills bytes 2..19, giving one complete
-                            // 20-byte frame.
-                            Receive(res, 2, 18);
+                            // 20-byte frame. A read may return fewer bytes than asked, so it goes on
+                            // until all 18 are in.
+                            for (int got = 0; got < 18; )
+                                got += Receive(res, 2 + got, 18 - got);
                             CAN.LogCAN.writeByte(res);
                             OnSerialReceiving(res);                            
                             // Re-read after each frame so that several queued frames are drained
@@ -220,20 +219,26 @@ namespace CANDeviceSelector.CanBusSocket
             }
             
             /// <summary>
-            /// Parses the frame and appends its 8 data bytes under its 16-bit CAN ID.
-            /// bSerialReceiving is the flag that ReceiveData polls.
+            /// Parses the frame and stores its 8 data bytes under its 16-bit CAN ID; a frame that
+            /// fails the header or checksum check is dropped. bSerialReceiving is the flag that
+            /// ReceiveData polls.
             /// </summary>
             private void OnSerialReceiving(byte[] res)
             {                
                 In = new CanPackage(res);
+                if (In.CanState != State.CanMsg)
+                    return;
 
-                if(!ReceiveDataBuf.ContainsKey((uint)In.CanId))
-                    ReceiveDataBuf.Add((uint)In.CanId, new Dictionary<int, byte[]>());
+                lock (ReceiveDataBuf)
+                {
+                    if(!ReceiveDataBuf.ContainsKey((uint)In.CanId))
+                        ReceiveDataBuf.Add((uint)In.CanId, new Dictionary<int, byte[]>());
 
-                // The next index equals the current count, which keeps the inner keys contiguous
-                // from 0.
-                ReceiveDataBuf[(uint)In.CanId].Add(ReceiveDataBuf[(uint)In.CanId].Count, In.Data);
-                bSerialReceiving = true;
+                    // The older frame is dropped, so the new one goes under index 0.
+                    ReceiveDataBuf[(uint)In.CanId].Clear();
+                    ReceiveDataBuf[(uint)In.CanId].Add(ReceiveDataBuf[(uint)In.CanId].Count, In.Data);
+                    bSerialReceiving = true;
+                }
 
                 CAN.process((uint)In.CanId, In.Data);
             }
@@ -282,6 +287,8 @@ namespace CANDeviceSelector.CanBusSocket
             public void ResetSerialPort()
             {
                 CloseSerialPort();
+                // The closed port's thread cannot be started again, so the reopen gets a new one.
+                serThread = new Thread(SerialReceiving) { IsBackground = true };
                 OpenSerialPort(_port, _baudRate);
             }
 
@@ -947,9 +954,10 @@ namespace CANDeviceSelector.CanBusSocket
         Dictionary<string, int> startSecBuf = new Dictionary<string, int>();
         private int getMs()
         {
-            // Milliseconds since local midnight. An interval spanning midnight gives a negative
-            // difference, and runtimeMs then never reports it as expired.
-            int srartMs = (DateTime.Now.Hour * 3600 + DateTime.Now.Minute * 60 + DateTime.Now.Second) * 1000 + DateTime.Now.Millisecond;
+            // Milliseconds since local midnight, from one reading of the clock. An interval
+            // spanning midnight gives a negative difference, so runtimeMs takes it modulo one day.
+            DateTime now = DateTime.Now;
+            int srartMs = (now.Hour * 3600 + now.Minute * 60 + now.Second) * 1000 + now.Millisecond;
             
             return srartMs;
         }
@@ -972,7 +980,7 @@ namespace CANDeviceSelector.CanBusSocket
             }
             else
             {
-                if ((end - startSecBuf[_startIdx]) > _ms)
+                if ((end - startSecBuf[_startIdx] + 86400000) % 86400000 > _ms)
                 {
                     startSecBuf.Remove(_startIdx);
                     return false;
@@ -1012,7 +1020,7 @@ namespace CANDeviceSelector.CanBusSocket
         /// </summary>
         public byte[] ReceiveData(ushort _ResponseId)
         {
-            while(runtimeMs(5000, "ReceiveData1"))
+            while(runtimeMs(5000, "ReceiveData1")) lock (_canUsbDongle._client.ReceiveDataBuf)
             {
                 if (_canUsbDongle._client.bSerialReceiving
                     && _canUsbDongle._client.ReceiveDataBuf.ContainsKey(_ResponseId))
@@ -1021,7 +1029,7 @@ namespace CANDeviceSelector.CanBusSocket
                     if (_canUsbDongle._client.ReceiveDataBuf[_ResponseId].ContainsKey(bufSeq))
                     {
                         byte[] _CanCmd = _canUsbDongle._client.ReceiveDataBuf[_ResponseId][bufSeq];
-                        // Removing the ID clears all queued frames for it, so the next call waits
+                        // Removing the ID clears the frame kept for it, so the next call waits
                         // for a frame that arrives later.
                         _canUsbDongle._client.ReceiveDataBuf.Remove(_ResponseId);
 
@@ -1048,7 +1056,7 @@ namespace CANDeviceSelector.CanBusSocket
         /// </summary>
         public byte[] ReceiveData(ushort _ResponseId, int offset, byte[] _CanCmd)
         {
-            while ( runtimeMs(5000, "ReceiveData2"))
+            while ( runtimeMs(5000, "ReceiveData2")) lock (_canUsbDongle._client.ReceiveDataBuf)
             {
                 if (_canUsbDongle._client.bSerialReceiving
                     && _canUsbDongle._client.ReceiveDataBuf.ContainsKey(_ResponseId))

@@ -39,7 +39,8 @@ namespace CANDeviceSelector.CanBusSocket
 
         private int getMs()
         {
-            return (DateTime.Now.Hour * 3600 + DateTime.Now.Minute * 60 + DateTime.Now.Second) * 1000 + DateTime.Now.Millisecond;
+            DateTime now = DateTime.Now;
+            return (now.Hour * 3600 + now.Minute * 60 + now.Second) * 1000 + now.Millisecond;
         }
 
         private void removeStartSec(string _startIdx)
@@ -54,7 +55,7 @@ namespace CANDeviceSelector.CanBusSocket
                 startSecBuf.Add(_startIdx, interval);
                 return true;
             }
-            if ((interval - startSecBuf[_startIdx] > _ms)) {
+            if (((interval - startSecBuf[_startIdx] + 86400000) % 86400000 > _ms)) {
                 startSecBuf.Remove(_startIdx);
                 return false;
             }
@@ -84,7 +85,7 @@ namespace CANDeviceSelector.CanBusSocket
         /// </summary>
         public byte[] ReceiveData(UInt16 _ResponseId)
         {
-            while (runtimeMs(5000, "ReceiveData1")) {
+            while (runtimeMs(5000, "ReceiveData1")) lock (ReceiveDataBuf) {
                 if (bSerialReceiving && ReceiveDataBuf.ContainsKey(_ResponseId)) {
                     int _lastIdx = ReceiveDataBuf[_ResponseId].Count - 1;
                     if (ReceiveDataBuf[_ResponseId].ContainsKey(_lastIdx)) {
@@ -105,7 +106,7 @@ namespace CANDeviceSelector.CanBusSocket
         /// </summary>
         public byte[] ReceiveData(UInt16 _ResponseId, int offset, byte[] _CanCmd)
         {
-            while (runtimeMs(5000, "ReceiveData2")) {
+            while (runtimeMs(5000, "ReceiveData2")) lock (ReceiveDataBuf) {
                 if (bSerialReceiving && ReceiveDataBuf.ContainsKey(_ResponseId)) {
                     int _lastIdx = ReceiveDataBuf[_ResponseId].Count - 1;
                     if (ReceiveDataBuf[_ResponseId].ContainsKey(_lastIdx)) {
@@ -154,11 +155,14 @@ namespace CANDeviceSelector.CanBusSocket
                     byte[] _data = new byte[_msg.LEN];
                     Array.Copy(_msg.DATA, _data, _msg.LEN);
                     CAN.LogCAN.writeByte(_msg.ID, _msg.DATA);
-                    if (!ReceiveDataBuf.ContainsKey(_msg.ID)) {
-                        ReceiveDataBuf.Add(_msg.ID, new Dictionary<int, byte[]>());
+                    lock (ReceiveDataBuf) {
+                        if (!ReceiveDataBuf.ContainsKey(_msg.ID)) {
+                            ReceiveDataBuf.Add(_msg.ID, new Dictionary<int, byte[]>());
+                        }
+                        ReceiveDataBuf[_msg.ID].Clear();
+                        ReceiveDataBuf[_msg.ID].Add(ReceiveDataBuf[_msg.ID].Count, _data);
+                        bSerialReceiving = true;
                     }
-                    ReceiveDataBuf[_msg.ID].Add(ReceiveDataBuf[_msg.ID].Count, _data);
-                    bSerialReceiving = true;
                     CAN.process.Invoke(_msg.ID, _data);
                 }
                 SpinWait.SpinUntil(() => { return false; }, 1);
