@@ -134,13 +134,13 @@ namespace Tests
                 mcs.WaitForExit();
                 Assert.Equal(0, mcs.ExitCode);
             }
-            var start = new ProcessStartInfo("faketime", "\"2026-12-14 23:59:50\" mono Midnight.exe") { UseShellExecute = false, RedirectStandardOutput = true, WorkingDirectory = dir };
+            // timeout ends the whole run, faketime's child too, when a wait never ends.
+            var start = new ProcessStartInfo("timeout", "30 faketime \"2026-12-14 23:59:50\" mono Midnight.exe") { UseShellExecute = false, RedirectStandardOutput = true, WorkingDirectory = dir };
             start.EnvironmentVariables["FAKETIME_DONT_FAKE_MONOTONIC"] = "1";
             using (var run = Process.Start(start))
             {
-                bool ended = run.WaitForExit(30000);
-                if (!ended) run.Kill();
-                Assert.True(ended);
+                Assert.True(run.WaitForExit(40000));
+                Assert.Equal(0, run.ExitCode);
                 long[] elapsed = run.StandardOutput.ReadToEnd().Trim().Split(' ').Select(long.Parse).ToArray();
                 Assert.Equal(4, elapsed.Length);
                 Assert.All(elapsed.Zip(new long[] { 200, 200, 5000, 5000 }, (e, wait) => e - wait), late => Assert.InRange(late, 0, 2000));

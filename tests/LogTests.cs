@@ -137,13 +137,13 @@ namespace Tests
             string program = @"var log = new CANDeviceSelector.CanBusSocket.Log(""Dongle"", System.IO.Directory.GetCurrentDirectory());
                 log.writeByte(0x123, new byte[] { 1, 2, 3, 4, 5, 6, 7, 8 });
                 log.close();";
-            var start = new ProcessStartInfo("faketime", "\"2026-12-01 10:05:00\" csharp -r:" + typeof(Log).Assembly.Location + " -e \"" + program.Replace("\"", "\\\"") + "\"")
+            var start = new ProcessStartInfo("timeout", "60 faketime \"2026-12-01 10:05:00\" csharp -r:" + typeof(Log).Assembly.Location + " -e \"" + program.Replace("\"", "\\\"") + "\"")
             {
                 UseShellExecute = false, WorkingDirectory = root
             };
             using (var run = Process.Start(start))
             {
-                Assert.True(run.WaitForExit(60000));
+                Assert.True(run.WaitForExit(70000));
                 Assert.Equal(0, run.ExitCode);
             }
             Assert.Equal(new byte[16], File.ReadAllBytes(other));
