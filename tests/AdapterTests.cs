@@ -126,7 +126,7 @@ namespace Tests
                         var threads = Enumerable.Range(0, waits.Length).Select(i => new Thread(() => { waits[i](); elapsed[i] = clock.ElapsedMilliseconds; })).ToArray();
                         foreach (var t in threads) t.Start();
                         foreach (var t in threads) t.Join();
-                        Console.WriteLine(string.Join("" "", elapsed));
+                        System.IO.File.WriteAllText(""elapsed"", string.Join("" "", elapsed));
                     }
                 }");
             using (var mcs = Process.Start(new ProcessStartInfo("mcs", "-out:Midnight.exe -r:CANDeviceSelector.exe -r:System.Windows.Forms Midnight.cs") { UseShellExecute = false, WorkingDirectory = dir }))
@@ -135,14 +135,15 @@ namespace Tests
                 Assert.Equal(0, mcs.ExitCode);
             }
             // timeout ends the whole run, faketime's child too, when a wait never ends.
-            var start = new ProcessStartInfo("timeout", "30 faketime \"2026-12-14 23:59:50\" mono Midnight.exe") { UseShellExecute = false, RedirectStandardOutput = true, WorkingDirectory = dir };
+            var start = new ProcessStartInfo("timeout", "30 faketime \"2026-12-14 23:59:50\" mono Midnight.exe") { UseShellExecute = false, WorkingDirectory = dir };
             start.EnvironmentVariables["FAKETIME_DONT_FAKE_MONOTONIC"] = "1";
             using (var run = Process.Start(start))
             {
                 Assert.True(run.WaitForExit(40000));
                 Assert.Equal(0, run.ExitCode);
-                long[] elapsed = run.StandardOutput.ReadToEnd().Trim().Split(' ').Select(long.Parse).ToArray();
-                Assert.Equal(4, elapsed.Length);
+                string output = File.ReadAllText(Path.Combine(dir, "elapsed"));
+                Assert.Matches(@"^\d+ \d+ \d+ \d+$", output);
+                long[] elapsed = output.Split(' ').Select(long.Parse).ToArray();
                 Assert.All(elapsed.Zip(new long[] { 200, 200, 5000, 5000 }, (e, wait) => e - wait), late => Assert.InRange(late, 0, 2000));
             }
             Directory.Delete(dir, true);
