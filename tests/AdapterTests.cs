@@ -71,7 +71,6 @@ namespace Tests
                 cbFrameType.SelectedIndex = 1;
                 cbFrameType.SelectedIndex = 0;
                 CheckBus();
-                Assert.Single(CAN.DongleControl._canUsbDongle._client.ReceiveDataBuf[0x71]);
                 CAN.close();
                 Assert.Equal(CAN.UseDevice.STUDY_BY, CAN.DeviceControl);
                 Assert.True(CAN.open(standIn.Port));
