@@ -11,8 +11,8 @@ program=$2
 shift 2
 root=$(cd "$(dirname "$0")/.." && pwd)
 case $program in
-    CANDeviceSelector) dir=$root/001_CANDeviceSelector ;;
-    ZenroTec) dir=$root/002_ZenroTec ;;
+    CANDeviceSelector) dir=$root/CANDeviceSelector ;;
+    ZenroTec) dir=$root/ZenroTec ;;
     *) echo "usage: $0 dongle|cub|peak CANDeviceSelector|ZenroTec n=version ..." >&2; exit 2 ;;
 esac
 exe=$dir/bin/Debug/net48/$program.exe

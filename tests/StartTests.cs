@@ -15,7 +15,7 @@ namespace Tests
     /// </summary>
     public class StartTests
     {
-        public static readonly string AppFile = Path.Combine(Rig.Root, "002_ZenroTec", "APP", "JBPCO(一體式).cubapp");
+        public static readonly string AppFile = Path.Combine(Rig.Root, "ZenroTec", "APP", "JBPCO(一體式).cubapp");
 
         [Fact]
         public void FmCanBus_HasThreeAdapterTabsAndTheGroupSelector()
@@ -34,7 +34,7 @@ namespace Tests
         public void FormMain_WithTheShippedAppFile_ListsItsDefinesBesideTheSelector()
         {
             Rig.ResetGlobals();
-            FormMain.MainDirPath = Path.Combine(Rig.Root, "002_ZenroTec");
+            FormMain.MainDirPath = Path.Combine(Rig.Root, "ZenroTec");
             using (var form = new FormMain())
             {
                 var grid = (DataGridView)form.Controls.Find("dgvDefine", true)[0];
