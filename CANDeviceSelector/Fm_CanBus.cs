@@ -57,10 +57,10 @@ namespace CANDeviceSelector
             if (ResponseID == 0x08)
             {
                 // Bytes 0 and 1 form a big-endian frame number, for example 0x12, 0x34 gives 4660.
-                UInt16 temp1 = 0;
-                temp1 = (UInt16)(_Data[0]);
-                temp1 = (UInt16)(temp1 << 8);
-                temp1 = (UInt16)(temp1 | _Data[1]);
+                UInt16 frameNumber = 0;
+                frameNumber = (UInt16)(_Data[0]);
+                frameNumber = (UInt16)(frameNumber << 8);
+                frameNumber = (UInt16)(frameNumber | _Data[1]);
                 // Only frames whose top three bits of byte 2 are zero are taken as controller
                 // status.
                 if ((_Data[2] >> 5) == 0x00)
@@ -70,7 +70,7 @@ namespace CANDeviceSelector
                     GlobalVar.RadarSystemConfiguration = (UInt16)(GlobalVar.RadarSystemConfiguration << 8);
                     GlobalVar.RadarSystemConfiguration = (UInt16)(GlobalVar.RadarSystemConfiguration | _Data[5]);
 
-                    GlobalVar.FrameNumber = temp1.ToString();
+                    GlobalVar.FrameNumber = frameNumber.ToString();
                     GlobalVar.RadarMode = "Controller";
                 }
             }
@@ -107,14 +107,14 @@ namespace CANDeviceSelector
             }
             else if (ResponseID >= 0x50 && ResponseID <= 0x56)
             {
-                UInt16 temp1 = 0;
+                UInt16 frameNumber = 0;
                 if (_Data[0] == 0x62)
                 {
                     // Here the frame number comes from bytes 3 and 4, high byte first.
-                    temp1 = _Data[3];
-                    temp1 = (UInt16)(temp1 << 8);
-                    temp1 = (UInt16)(temp1 | _Data[4]);
-                    GlobalVar.FrameNumber = temp1.ToString();
+                    frameNumber = _Data[3];
+                    frameNumber = (UInt16)(frameNumber << 8);
+                    frameNumber = (UInt16)(frameNumber | _Data[4]);
+                    GlobalVar.FrameNumber = frameNumber.ToString();
                     GlobalVar.RadarMode = "TSDM";
                 }
                 // PCAN is set only when no channel is known yet, unlike the 0x30 branch above.

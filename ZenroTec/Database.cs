@@ -92,18 +92,18 @@ namespace ZenroTec
             private Dictionary<String, _define_> getDefineBuf()
             {
                 String StrBuf = "";
-                Dictionary<String, _define_> _DeviceBuf = new Dictionary<string, _define_>();
+                Dictionary<String, _define_> _DefineBuf = new Dictionary<string, _define_>();
                 while (StrBuf.IndexOf("</defines>") == -1)
                 {
                     StrBuf = Xml.Big5ToUTF8(sr.ReadLine());
                     if (StrBuf.IndexOf("<define ", 0) != -1)
                     {
                         String Key = Xml.getXmlString(StrBuf.IndexOf("name="), StrBuf);
-                        _DeviceBuf[Key] = getDefine(StrBuf);
+                        _DefineBuf[Key] = getDefine(StrBuf);
                     }
                 }
 
-                return _DeviceBuf;
+                return _DefineBuf;
             }
 
             /// <summary>
@@ -114,18 +114,18 @@ namespace ZenroTec
             {
 
                 String StrBuf = "";
-                _vehicle_ _ecu = new _vehicle_();
+                _vehicle_ _vehicle = new _vehicle_();
 
                 while (StrBuf.IndexOf("</vehicle>") == -1)
                 {
                     StrBuf = Xml.Big5ToUTF8(sr.ReadLine());
 
                     if (StrBuf.IndexOf("<defines>", 0) != -1)
-                        _ecu.define = getDefineBuf();
+                        _vehicle.define = getDefineBuf();
 
                 }
 
-                return _ecu;
+                return _vehicle;
             }
 
             /// <summary>
@@ -168,17 +168,17 @@ namespace ZenroTec
             public void searchVehicleFile(string _CfgDirPath)
             {
                 string searchFolder = _CfgDirPath;
-                string[] filters = Directory.GetFiles(searchFolder);
-                string[] directory = Directory.GetDirectories(searchFolder);
+                string[] files = Directory.GetFiles(searchFolder);
+                string[] directories = Directory.GetDirectories(searchFolder);
 
-                for (int i = 0; i < filters.Length; i++)
+                for (int i = 0; i < files.Length; i++)
                 {
-                    setVehicleBuf(filters[i]);
+                    setVehicleBuf(files[i]);
                 }
 
-                for (int i = 0; i < directory.Length; i++)
+                for (int i = 0; i < directories.Length; i++)
                 {
-                    searchVehicleFile(directory[i]);
+                    searchVehicleFile(directories[i]);
                 }
             }
 
@@ -217,18 +217,18 @@ namespace ZenroTec
             private Dictionary<String, _define_> getDefineBuf()
             {
                 String StrBuf = "";
-                Dictionary<String, _define_> _DeviceBuf = new Dictionary<string, _define_>();
+                Dictionary<String, _define_> _DefineBuf = new Dictionary<string, _define_>();
                 while (StrBuf.IndexOf("</defines>") == -1)
                 {
                     StrBuf = Xml.Big5ToUTF8(sr.ReadLine());
                     if (StrBuf.IndexOf("<define ", 0) != -1)
                     {
                         String Key = Xml.getXmlString(StrBuf.IndexOf("name="), StrBuf);
-                        _DeviceBuf[Key] = getDefine(StrBuf);
+                        _DefineBuf[Key] = getDefine(StrBuf);
                     }
                 }
 
-                return _DeviceBuf;
+                return _DefineBuf;
             }
 
             private StreamReader sr;
@@ -240,17 +240,17 @@ namespace ZenroTec
             private _spec_ getSpec(string _version)
             {
                 String StrBuf = "";
-                _spec_ _ecu = new _spec_();
+                _spec_ _specbuf = new _spec_();
 
                 while (StrBuf.IndexOf("</spec>") == -1)
                 {
                     StrBuf = Xml.Big5ToUTF8(sr.ReadLine());
 
                     if (StrBuf.IndexOf("<defines>", 0) != -1)
-                        _ecu.version[_version] = getDefineBuf();
+                        _specbuf.version[_version] = getDefineBuf();
                 }
 
-                return _ecu;
+                return _specbuf;
             }
 
             /// <summary>
@@ -291,17 +291,17 @@ namespace ZenroTec
             public void searchSpecFile(string _CfgDirPath)
             {
                 string searchFolder =_CfgDirPath;
-                string[] filters = Directory.GetFiles(searchFolder);
-                string[] directory = Directory.GetDirectories(searchFolder);
+                string[] files = Directory.GetFiles(searchFolder);
+                string[] directories = Directory.GetDirectories(searchFolder);
 
-                for (int i = 0; i < filters.Length; i++)
+                for (int i = 0; i < files.Length; i++)
                 {
-                    setSpecBuf(filters[i]);
+                    setSpecBuf(files[i]);
                 }
 
-                for (int i = 0; i < directory.Length; i++)
+                for (int i = 0; i < directories.Length; i++)
                 {
-                    searchSpecFile(directory[i]);
+                    searchSpecFile(directories[i]);
                 }
             }
 
@@ -600,8 +600,8 @@ namespace ZenroTec
 
                     if (StrBuf.IndexOf("<region ", 0) != -1)
                     {
-                        string connection = Xml.getXmlString(StrBuf.IndexOf("name="), StrBuf);
-                        _vs.region[connection] = connection;
+                        string region = Xml.getXmlString(StrBuf.IndexOf("name="), StrBuf);
+                        _vs.region[region] = region;
                     }
                     else if (StrBuf.IndexOf("<compu ", 0) != -1)
                     {
@@ -643,17 +643,17 @@ namespace ZenroTec
             public void searchVSCodeFile(string _CfgDirPath)
             {
                 string searchFolder = _CfgDirPath;
-                string[] filters = Directory.GetFiles(searchFolder);
-                string[] directory = Directory.GetDirectories(searchFolder);
+                string[] files = Directory.GetFiles(searchFolder);
+                string[] directories = Directory.GetDirectories(searchFolder);
 
-                for (int i = 0; i < filters.Length; i++)
+                for (int i = 0; i < files.Length; i++)
                 {
-                    setVSCodeBuf(filters[i]);
+                    setVSCodeBuf(files[i]);
                 }
 
-                for (int i = 0; i < directory.Length; i++)
+                for (int i = 0; i < directories.Length; i++)
                 {
-                    searchVSCodeFile(directory[i]);
+                    searchVSCodeFile(directories[i]);
                 }
             }
 

@@ -234,9 +234,9 @@ namespace CANDeviceSelector.CanBusSocket
         public void writeASCIIStr(string _ASCIIStr)
         {
             List<byte> byteAry = new List<byte>(new UTF8Encoding(true).GetBytes(_ASCIIStr));
-            Dictionary<int, List<byte>> CANID = new Dictionary<int, List<byte>>();
+            Dictionary<int, List<byte>> frames = new Dictionary<int, List<byte>>();
             int indx = 0;
-            CANID.Add(indx, new List<byte>());
+            frames.Add(indx, new List<byte>());
             // Up to 7 bytes fit in one frame: a length byte, the data, then zero padding. An empty
             // string still produces one all-zero frame.
             if (byteAry.Count > 7)
@@ -246,49 +246,49 @@ namespace CANDeviceSelector.CanBusSocket
                 // The first frame is 0x1L, LL followed by 6 data bytes, where the length is 12
                 // bits. Lengths of 4096 or more overflow into the flag nibble.
                 flag |= (byte)(byteAry.Count >> 8);
-                CANID[indx].Add(flag);
+                frames[indx].Add(flag);
                 datlen = (byte)(byteAry.Count & 0xff);
-                CANID[indx].Add(datlen);
+                frames[indx].Add(datlen);
                 int idx = 0;
-                CANID[indx].AddRange(byteAry.GetRange(idx, 6));
+                frames[indx].AddRange(byteAry.GetRange(idx, 6));
                 indx++;
                 idx += 6;
                 // Consecutive frames start at 0x21 and wrap after 0x2F to 0x20. For example, 20
                 // bytes gives a first frame with 6 bytes, 0x21 with 7 bytes, then 0x22 with the
                 // last 7 bytes.
-                byte caret = 0x21;
+                byte sequence = 0x21;
                 // The loop uses > 7, so an exactly 7-byte remainder falls through to the tail
                 // frame below, where it needs no padding.
                 while (byteAry.Count - idx > 7)
                 {
-                    CANID.Add(indx, new List<byte>());
-                    CANID[indx].Add(caret);
-                    CANID[indx].AddRange(byteAry.GetRange(idx, 7));
+                    frames.Add(indx, new List<byte>());
+                    frames[indx].Add(sequence);
+                    frames[indx].AddRange(byteAry.GetRange(idx, 7));
                     indx++;
-                    caret = (caret == 0x2f) ? (byte)0x20 : (byte)(caret + 1);
+                    sequence = (sequence == 0x2f) ? (byte)0x20 : (byte)(sequence + 1);
                     idx += 7;
                 }
                 if (byteAry.Count > idx)
                 {
-                    CANID.Add(indx, new List<byte>());
-                    CANID[indx].Add(caret);
-                    CANID[indx].AddRange(byteAry.GetRange(idx, byteAry.Count - idx));
-                    for (int i = CANID[indx].Count; i < 8; i++)
+                    frames.Add(indx, new List<byte>());
+                    frames[indx].Add(sequence);
+                    frames[indx].AddRange(byteAry.GetRange(idx, byteAry.Count - idx));
+                    for (int i = frames[indx].Count; i < 8; i++)
                     {
-                        CANID[indx].Add(0);
+                        frames[indx].Add(0);
                     }
                 }
             }
             else
             {
-                CANID[indx].Add((byte)byteAry.Count);
-                CANID[indx].AddRange(byteAry.ToArray());
-                for (int i = CANID[indx].Count; i < 8; i++)
+                frames[indx].Add((byte)byteAry.Count);
+                frames[indx].AddRange(byteAry.ToArray());
+                for (int i = frames[indx].Count; i < 8; i++)
                 {
-                    CANID[indx].Add(0);
+                    frames[indx].Add(0);
                 }
             }
-            for (int i = 0; i < CANID.Count; i++)
+            for (int i = 0; i < frames.Count; i++)
             {
                 long time = 0;
                 time = DateTime.Now.Year - 2000;
@@ -309,14 +309,14 @@ namespace CANDeviceSelector.CanBusSocket
                 wtByte[5] = Convert.ToByte((time >> 0) & 0xff);
                 wtByte[6] = 0xFF;
                 wtByte[7] = 0xFF;
-                wtByte[8] = CANID[i][0];
-                wtByte[9] = CANID[i][1];
-                wtByte[10] = CANID[i][2];
-                wtByte[11] = CANID[i][3];
-                wtByte[12] = CANID[i][4];
-                wtByte[13] = CANID[i][5];
-                wtByte[14] = CANID[i][6];
-                wtByte[15] = CANID[i][7];
+                wtByte[8] = frames[i][0];
+                wtByte[9] = frames[i][1];
+                wtByte[10] = frames[i][2];
+                wtByte[11] = frames[i][3];
+                wtByte[12] = frames[i][4];
+                wtByte[13] = frames[i][5];
+                wtByte[14] = frames[i][6];
+                wtByte[15] = frames[i][7];
                 for (int j = 0; j < 10; j++)
                     wtByte[j + 6] ^= keys[j];
                 fs.Write(wtByte, 0, wtByte.Length);

@@ -31,7 +31,7 @@ namespace CANDeviceSelector.CanBusSocket
         static Dictionary<string, int> startSecBuf = new Dictionary<string, int>();
         public byte[] In { set; get; }
         System.Timers.Timer _timerReceiving=new System.Timers.Timer();
-        public CanCubFD _canCubFD=CanCubFD.CanUsbDongleInstance;
+        public CanCubFD _canCubFD=CanCubFD.CanCubFDInstance;
         //存放用option 選項與其餘數值的索引關聯
         Dictionary<string, byte> NominalBitRateList = new Dictionary<string, byte>();
         Dictionary<string, byte> DataBitRateList = new Dictionary<string, byte>();
@@ -721,7 +721,7 @@ namespace CANDeviceSelector.CanBusSocket
             /// <summary>
             /// Single shared instance, created on first access. The creation is not locked.
             /// </summary>
-            public static CanCubFD CanUsbDongleInstance
+            public static CanCubFD CanCubFDInstance
             {
                 get
                 {
