@@ -58,7 +58,7 @@ namespace CANDeviceSelector
             {
                 // Bytes 0 and 1 form a big-endian frame number, for example 0x12, 0x34 gives 4660.
                 UInt16 frameNumber = 0;
-                frameNumber = (UInt16)(_Data[0]);
+                frameNumber = _Data[0];
                 frameNumber = (UInt16)(frameNumber << 8);
                 frameNumber = (UInt16)(frameNumber | _Data[1]);
                 // Only frames whose top three bits of byte 2 are zero are taken as controller

@@ -69,7 +69,7 @@ namespace CANDeviceSelector
             List<UInt32> _list = new List<UInt32>();
             for (int i = 0; i < 16; i++)
             {
-                _list.Add((UInt32)((Int64)_id + i));
+                _list.Add((UInt32)(_id + i));
             }
             return _list.ToArray();
         }

@@ -167,9 +167,8 @@ namespace ZenroTec
             /// </summary>
             public void searchVehicleFile(string _CfgDirPath)
             {
-                string searchFolder = _CfgDirPath;
-                string[] files = Directory.GetFiles(searchFolder);
-                string[] directories = Directory.GetDirectories(searchFolder);
+                string[] files = Directory.GetFiles(_CfgDirPath);
+                string[] directories = Directory.GetDirectories(_CfgDirPath);
 
                 for (int i = 0; i < files.Length; i++)
                 {
@@ -290,9 +289,8 @@ namespace ZenroTec
             /// </summary>
             public void searchSpecFile(string _CfgDirPath)
             {
-                string searchFolder =_CfgDirPath;
-                string[] files = Directory.GetFiles(searchFolder);
-                string[] directories = Directory.GetDirectories(searchFolder);
+                string[] files = Directory.GetFiles(_CfgDirPath);
+                string[] directories = Directory.GetDirectories(_CfgDirPath);
 
                 for (int i = 0; i < files.Length; i++)
                 {
@@ -403,9 +401,7 @@ namespace ZenroTec
                         // Nesting depth. It starts at 1 for the opening '(', and the scan stops at
                         // the ')' that brings it back to 0, so inner pairs stay in strBuf for the
                         // recursive call.
-                        int count = 0;
-
-                        count++;
+                        int count = 1;
                         for (int j = i + 1; j < _str.Length; j++)
                         {
                             if (_str[j] == '(') count++;
@@ -428,9 +424,7 @@ namespace ZenroTec
 
                     if (_str[i] == '+' || _str[i] == '-' || _str[i] == '*' || _str[i] == '/' || _str[i] == '&' || _str[i] == '|' || _str[i] == '^' || _str[i] == '~')
                     {
-                        string strBuf = "";
-                        strBuf += _str[i];
-                        _blc.sign.Add(_blc.count++, strBuf);
+                        _blc.sign.Add(_blc.count++, _str[i].ToString());
                     }
 
                     if (_str[i] == '$')
@@ -642,9 +636,8 @@ namespace ZenroTec
 
             public void searchVSCodeFile(string _CfgDirPath)
             {
-                string searchFolder = _CfgDirPath;
-                string[] files = Directory.GetFiles(searchFolder);
-                string[] directories = Directory.GetDirectories(searchFolder);
+                string[] files = Directory.GetFiles(_CfgDirPath);
+                string[] directories = Directory.GetDirectories(_CfgDirPath);
 
                 for (int i = 0; i < files.Length; i++)
                 {

@@ -347,7 +347,7 @@ namespace CANDeviceSelector.CanBusSocket
         }
         private static bool checkCanConsoleResponseID(uint ResponseID)
         {
-            if ((ResponseID >= (uint)0x771) && (ResponseID <= (uint)0x777))
+            if ((ResponseID >= 0x771) && (ResponseID <= 0x777))
             {
                 return true;
             }

@@ -306,7 +306,6 @@ namespace CANDeviceSelector.CanBusSocket
         private List<string> GetSerialPortNames()
         {
             List<string> o_List = new List<string>();
-            int i = 0;
             try
             {
                 ManagementObjectSearcher Searcher = new ManagementObjectSearcher("root\\CIMV2", "SELECT * FROM Win32_PnPEntity");
@@ -316,7 +315,6 @@ namespace CANDeviceSelector.CanBusSocket
                     {
                         o_List.Add(QueryObj["Caption"].ToString());
                     }
-                    i++;
                 }
             }
             catch (ManagementException e)
@@ -910,7 +908,6 @@ namespace CANDeviceSelector.CanBusSocket
                 {
                     try {
                         int sSize = _serialPort.BytesToRead;
-                        TimeSpan packetGap = DateTime.Now - _lastReceive;
 
                         byte[] res = new byte[19];
                         // Frames are parsed only once a whole 19-byte frame is buffered. The count

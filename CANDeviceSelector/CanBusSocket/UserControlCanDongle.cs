@@ -62,9 +62,6 @@ namespace CANDeviceSelector.CanBusSocket
             {
                 if (_client != null)
                 {
-                    var length = txBuffer.Length;
-                    var ck = txBuffer[length - 1];
-
                     if (0xAA == txBuffer[0] && 0x55 == txBuffer[1])
                     {
                         // Recomputed here because CanPackage.SetData and setFilterID change
@@ -173,7 +170,6 @@ namespace CANDeviceSelector.CanBusSocket
                     try
                     {
                         int bytes = _serialPort.BytesToRead;
-                        var fre = DateTime.Now - _lastReceive;
                         byte[] res = new byte[20];
 
                         while (bytes >= 20)
@@ -231,16 +227,16 @@ namespace CANDeviceSelector.CanBusSocket
 
                 lock (ReceiveDataBuf)
                 {
-                    if(!ReceiveDataBuf.ContainsKey((uint)In.CanId))
-                        ReceiveDataBuf.Add((uint)In.CanId, new Dictionary<int, byte[]>());
+                    if(!ReceiveDataBuf.ContainsKey(In.CanId))
+                        ReceiveDataBuf.Add(In.CanId, new Dictionary<int, byte[]>());
 
                     // The older frame is dropped, so the new one goes under index 0.
-                    ReceiveDataBuf[(uint)In.CanId].Clear();
-                    ReceiveDataBuf[(uint)In.CanId].Add(ReceiveDataBuf[(uint)In.CanId].Count, In.Data);
+                    ReceiveDataBuf[In.CanId].Clear();
+                    ReceiveDataBuf[In.CanId].Add(ReceiveDataBuf[In.CanId].Count, In.Data);
                     bSerialReceiving = true;
                 }
 
-                CAN.process((uint)In.CanId, In.Data);
+                CAN.process(In.CanId, In.Data);
             }
 
             /// <summary>
@@ -590,11 +586,9 @@ namespace CANDeviceSelector.CanBusSocket
                 {
                     // Always returns a new 8-byte copy whatever byte 9 says, so unused trailing
                     // bytes come back as well.
-                    byte[] tmp = new byte[] { _uartPackage[10],
+                    return new byte[] { _uartPackage[10],
                      _uartPackage[11], _uartPackage[12], _uartPackage[13], _uartPackage[14],
                     _uartPackage[15], _uartPackage[16], _uartPackage[17]};
-
-                    return tmp;
 
                 }
 
@@ -957,9 +951,7 @@ namespace CANDeviceSelector.CanBusSocket
             // Milliseconds since local midnight, from one reading of the clock. An interval
             // spanning midnight gives a negative difference, so runtimeMs takes it modulo one day.
             DateTime now = DateTime.Now;
-            int srartMs = (now.Hour * 3600 + now.Minute * 60 + now.Second) * 1000 + now.Millisecond;
-            
-            return srartMs;
+            return (now.Hour * 3600 + now.Minute * 60 + now.Second) * 1000 + now.Millisecond;
         }
         private void removeStartSec(string _startIdx)
         {
@@ -1205,7 +1197,6 @@ namespace CANDeviceSelector.CanBusSocket
         private List<string> GetSerialPortNames()
         {
             List<string> nameArr = new List<string>();
-            int number = 0;
             try
             {
                 ManagementObjectSearcher searcher = new ManagementObjectSearcher("root\\CIMV2", "SELECT * FROM Win32_PnPEntity");
@@ -1216,7 +1207,6 @@ namespace CANDeviceSelector.CanBusSocket
                     {
                         nameArr.Add(queryObj["Caption"].ToString());
                     }
-                    number++;
                 }
             }
             catch (ManagementException e)
