@@ -645,7 +645,7 @@ namespace CANDeviceSelector.CanBusSocket
             {
                 if (source.Length == UART_FORMAT_LENGTH)
                 {
-                    this._uartPackage = new byte[20];
+                    this._uartPackage = new byte[UART_FORMAT_LENGTH];
                     if (0xAA == source[0] && 0x55 == source[1])
                     {
                         int checkValue = 0;
@@ -655,7 +655,7 @@ namespace CANDeviceSelector.CanBusSocket
                         }
                         if ((checkValue & 0xff) == source[19])
                         {
-                            Array.Copy(source, this._uartPackage, 20);
+                            Array.Copy(source, this._uartPackage, UART_FORMAT_LENGTH);
                             CanState = State.CanMsg;
                             this.Length = this.Data.Length;
                         }
@@ -679,7 +679,7 @@ namespace CANDeviceSelector.CanBusSocket
             {
                 if (source.Length == UART_FORMAT_LENGTH)
                 {
-                    this._uartPackage = new byte[20];
+                    this._uartPackage = new byte[UART_FORMAT_LENGTH];
                     if (0xAA == source[0] && 0x55 == source[1])
                     {
                         int checkValue = 0;
@@ -689,7 +689,7 @@ namespace CANDeviceSelector.CanBusSocket
                         }
                         if ((checkValue & 0xff) == source[19])
                         {
-                            Array.Copy(source, this._uartPackage, 20);
+                            Array.Copy(source, this._uartPackage, UART_FORMAT_LENGTH);
                             CanState = State.CanMsg;
                             this.Id = "0x" + this.CanId.ToString("X");
                             this.CmdType = "0x" + this.Data[0].ToString("X");
@@ -723,7 +723,7 @@ namespace CANDeviceSelector.CanBusSocket
                 }
                 else if (source.Length == UART_FORMAT_LENGTH)
                 {
-                    this._uartPackage = new byte[20];
+                    this._uartPackage = new byte[UART_FORMAT_LENGTH];
                     if (0xAA == source[0] && 0x55 == source[1])
                     {
                         int checkValue = 0;
@@ -733,7 +733,7 @@ namespace CANDeviceSelector.CanBusSocket
                         }
                         if ((checkValue & 0xff) == source[19])
                         {
-                            Array.Copy(source, this._uartPackage, 20);
+                            Array.Copy(source, this._uartPackage, UART_FORMAT_LENGTH);
                             this.CanState = State.CanMsg;
                         }
                         else
@@ -758,7 +758,7 @@ namespace CANDeviceSelector.CanBusSocket
             /// </summary>
             private void Init(FrameType frameType)
             {
-                this._uartPackage = new byte[20];
+                this._uartPackage = new byte[UART_FORMAT_LENGTH];
                 switch (frameType)
                 {
                     case FrameType.Standard:
