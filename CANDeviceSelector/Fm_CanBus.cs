@@ -80,12 +80,12 @@ namespace CANDeviceSelector
                 {
                     // Only the first 8 bytes are kept. The key is the current count, so entries
                     // are numbered 0, 1, 2 in arrival order.
-                    byte[] B = new byte[8];
-                    for (int i = 0; i < B.Length; i++)
+                    byte[] reply = new byte[8];
+                    for (int i = 0; i < reply.Length; i++)
                     {
-                        B[i] = _Data[i];
+                        reply[i] = _Data[i];
                     }
-                    GlobalVar.BroadcastReceive.Add(GlobalVar.BroadcastReceive.Count, B);
+                    GlobalVar.BroadcastReceive.Add(GlobalVar.BroadcastReceive.Count, reply);
                 }
                 else if (_Data[0] == 0xD4)
                 {
